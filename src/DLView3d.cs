@@ -1,7 +1,5 @@
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.DirectContext3D;
 using Autodesk.Revit.DB.ExtensibleStorage;
-using Autodesk.Revit.DB.Visual;
 using Autodesk.Revit.UI.Selection;
 using System.Collections.Generic;
 

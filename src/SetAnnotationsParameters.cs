@@ -49,16 +49,14 @@ namespace DimentionLine
                     
                     if (e is Dimension dim && dim.IsValidObject)
                     {
-                        // This counter rises for every valid dimension, before it is known whether
-                        // saved data exists for it.
-                        withSchemaCount++;
-                        
                         DimInfo dimInfo = GetDimInfoWithSclema(dim, ref sch, ref doc);
-                        // checkSegments is counted as a changed segment count; positions are still
-                        // written afterwards from the saved list.
-                        if (dimInfo != null && dimInfo.checkSegments(dim)) changedSetingsCount++;
+                        // checkSegments returns false when the segment count changed; positions are
+                        // still written afterwards from the saved list.
+                        if (dimInfo != null && !dimInfo.checkSegments(dim)) changedSetingsCount++;
                         if (dimInfo != null)
                         {
+                            // Counted only for dimensions whose saved data was read.
+                            withSchemaCount++;
                             // A dimension with no segments keeps its text on the dimension itself,
                             // so the first saved entry is used.
                             if (dim.Segments.Size == 0) dim.TextPosition = dimInfo.segments.FirstOrDefault().textLocation;

@@ -161,8 +161,8 @@ namespace DimentionLine
                     }
                     else
                     {
-                        // References are compared as objects here, not by stable representation.
-                        if (newSegm.startRef != segments[i].startRef)
+                        // Parsed references are new objects, so they are compared by stable representation.
+                        if (newSegm.startRef.ConvertToStableRepresentation(newDim.Document) != segments[i].startRef.ConvertToStableRepresentation(newDim.Document))
                         {
                             newSegm.endRef = segments[i].startRef;
                             segmentsNew.Add(newSegm);
@@ -179,7 +179,7 @@ namespace DimentionLine
                     }
                     else
                     {
-                        if (newSegm.startRef != segments[i].endRef)
+                        if (newSegm.startRef.ConvertToStableRepresentation(newDim.Document) != segments[i].endRef.ConvertToStableRepresentation(newDim.Document))
                         {
                             newSegm.endRef = segments[i].endRef;
                             segmentsNew.Add(newSegm);

@@ -5,8 +5,6 @@ using System;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.Creation;
 using Autodesk.Revit.DB.ExtensibleStorage;
-using Arc = Autodesk.Revit.DB.Arc;
-using Autodesk.Revit.DB.Structure;
 
 namespace DimentionLine
 {

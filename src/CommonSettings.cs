@@ -1,0 +1,11 @@
+namespace DimentionLine
+{
+    /// <summary>
+    /// Общие настройки плагина
+    /// </summary>
+    class CommonSettings
+    {
+        // Плагин для внутреннего использования: панель "АР" выдается только после проверки в каталоге (StartClass.Access)
+        public static bool forExternalUse = false;
+    }
+}
