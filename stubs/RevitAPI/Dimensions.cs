@@ -45,7 +45,6 @@ namespace Autodesk.Revit.DB
 
         public void Append(Reference reference) => references.Add(reference);
         public int Size => references.Count;
-        public Reference this[int index] => references[index];
         public IEnumerator<Reference> GetEnumerator() => references.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
