@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Drawing;
 using System.Windows.Interop;
 using System.Windows;
+using System.Runtime.InteropServices;
 using Autodesk.Windows;
 
 namespace DimentionLine
@@ -46,6 +47,9 @@ namespace DimentionLine
     }
     class RibbonCreate
     {       
+        [DllImport("gdi32.dll")]
+        static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Reuses a tab with the same title if the ribbon already has one, making it visible, so
         /// several add-ins can share one tab without a duplicate-name error.
@@ -118,10 +122,12 @@ namespace DimentionLine
                 Bitmap bitmap = creationParameters.image;
                 // Converts the Windows Forms bitmap to a WPF bitmap source, the type the ribbon
                 // button image needs, keeping its original size.
+                IntPtr hBitmap = bitmap.GetHbitmap();
                 bitmapSource =
                     Imaging.CreateBitmapSourceFromHBitmap(
-                        bitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty,
+                        hBitmap, IntPtr.Zero, Int32Rect.Empty,
                         BitmapSizeOptions.FromWidthAndHeight(bitmap.Width, bitmap.Height));
+                DeleteObject(hBitmap);
             }
             //Добавление кнопки со всеми параметрами:
             string thisAssemblyPath =  Assembly.GetExecutingAssembly().Location;

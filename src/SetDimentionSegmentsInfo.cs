@@ -190,7 +190,7 @@ namespace DimentionLine
 
             }
 
-            if (newDim != null && segments.Count > 1)
+            if (newDim != null && segments.Count > 0)
             {
                 DimInfo dNew = new DimInfo(newDim);
                 List<DimSegmentInfo> tempSegments = dNew.segments;
@@ -231,8 +231,8 @@ namespace DimentionLine
         /// </summary>
         public static List<XYZ> SortPointsAlongLine(List<XYZ> points, Line line)
         {
-            // Stepping back one unit only shifts the reference point. Points projecting behind it
-            // still sort by absolute distance.
+            // Points are ordered by their signed distance along the line's direction, so points
+            // behind the origin come first.
             XYZ PointOfLineOrigin = line.Origin - line.Direction;
 
             List<XYZ> list = points;
@@ -249,7 +249,7 @@ namespace DimentionLine
                     XYZ XYZsecond = line.Project(list[j + 1]).XYZPoint;
                     XYZ secondPoint = XYZsecond - PointOfLineOrigin;
 
-                    if (secondPoint.GetLength() < XYZfirst.GetLength())
+                    if (secondPoint.DotProduct(line.Direction) < XYZfirst.DotProduct(line.Direction))
                     {
                         XYZ tmp = list[j];
                         list[j] = list[j + 1];
@@ -281,7 +281,7 @@ namespace DimentionLine
                     XYZ XYZsecond = line.Project(list[j + 1].GlobalPoint).XYZPoint;
                     XYZ secondPoint = XYZsecond - PointOfLineOrigin;
 
-                    if (secondPoint.GetLength() < XYZfirst.GetLength())
+                    if (secondPoint.DotProduct(line.Direction) < XYZfirst.DotProduct(line.Direction))
                     {
                         Reference tmp = list[j];
                         list[j] = list[j + 1];
@@ -313,7 +313,7 @@ namespace DimentionLine
                     XYZ XYZsecond = line.Project(list[j + 1].Origin).XYZPoint;
                     XYZ secondPoint = XYZsecond - PointOfLineOrigin;
 
-                    if (secondPoint.GetLength() < XYZfirst.GetLength())
+                    if (secondPoint.DotProduct(line.Direction) < XYZfirst.DotProduct(line.Direction))
                     {
                         DimensionSegment tmp = list[j];
                         list[j] = list[j + 1];

@@ -26,11 +26,11 @@ namespace DimentionLine.Tests
             return grids;
         }
 
-        static void Dimension(Model model, XYZ origin, XYZ direction, params Grid[] grids)
+        static Dimension Dimension(Model model, XYZ origin, XYZ direction, params Grid[] grids)
         {
             ReferenceArray refs = new ReferenceArray();
             foreach (Grid grid in grids) refs.Append(new Reference(grid));
-            model.Doc.Create.NewDimension(model.Plan, Line.CreateUnbound(origin, direction), refs);
+            return model.Doc.Create.NewDimension(model.Plan, Line.CreateUnbound(origin, direction), refs);
         }
 
         static XYZ[] Texts(Dimension dim) =>
@@ -102,6 +102,30 @@ namespace DimentionLine.Tests
 
             AssertAt(saved[0].Skip(1).ToArray(), Texts(model.Dimensions()[0]));
             Assert.Contains("Найдено 3 размеров\nДанные для восстановления найдены для 2 размеров\nУ 1 изменилось", report);
+        }
+
+        [Fact]
+        public void RestoreOnDimensionWithMoreSegmentsThanSavedReportsTheChange()
+        {
+            Model model = new Model();
+            Grid[] grids = Dimensioned(model);
+            Dimension single = model.Dimensions()[1];
+            XYZ saved = single.TextPosition;
+            RunConfirmed(model, "SaveAnnotationParams", true, Result.Succeeded);
+
+            // A witness line to a third grid is added: the data saved for two references stands on a dimension of three.
+            model.Build(() =>
+            {
+                Grid third = Grid.Create(model.Doc, Model.Line(0, 6000, 9000, 6000));
+                Dimension(model, new XYZ(2, 0, 0), XYZ.BasisY, grids[6], grids[7], third).SetEntity(single.GetEntity(SchemaCreator.FindOrCreateSchema(model.Doc)));
+                model.Doc.Delete(single.Id);
+            });
+            MoveTexts(model);
+            XYZ[] moved = Texts(model.Dimensions()[1]);
+            string report = RunConfirmed(model, "SetAnnotationsParameters", true, Result.Succeeded);
+
+            AssertAt(new[] { saved, moved[1] }, Texts(model.Dimensions()[1]));
+            Assert.Contains("Найдено 2 размеров\nДанные для восстановления найдены для 2 размеров\nУ 1 изменилось", report);
         }
 
         [Fact]

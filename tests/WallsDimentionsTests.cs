@@ -96,6 +96,9 @@ namespace DimentionLine.Tests
             // Each point twice, in the order found: sorted along the line, and each point kept once.
             List<Reference> sorted = DimInfo.SortPointsAlongLine(found.Concat(found).ToList(), line);
             Assert.Equal(new[] { 2900.0, 3100, 4850, 5150 }, sorted.Select(r => System.Math.Round(r.GlobalPoint.X * 304.8, 3)));
+            // Along an endless line from between the walls, the points behind its origin come first too.
+            sorted = DimInfo.SortPointsAlongLine(found.ToList(), Line.CreateUnbound(Model.Mm(4000, 0), XYZ.BasisX));
+            Assert.Equal(new[] { 2900.0, 3100, 4850, 5150 }, sorted.Select(r => System.Math.Round(r.GlobalPoint.X * 304.8, 3)));
         }
     }
 }
