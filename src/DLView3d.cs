@@ -115,7 +115,7 @@ namespace DimentionLine
                     List<ElementId> ids = new List<ElementId>();
 
                     // Only walls are gathered. For any other category the id list stays empty.
-                    if ((int)BuiltInCategory.OST_Walls == (int)category)
+                    if (category == BuiltInCategory.OST_Walls)
                     {
                         foreach (Element item in filterC)
                         {

@@ -54,7 +54,7 @@ namespace DimentionLine
                 collector.WherePasses(filterCollectorCategory).WhereElementIsNotElementType();
                 // Every instance of this type in the view is gathered, including ones placed
                 // earlier and not only in this session.
-                List<Element> instances = new List<Element>(collector.ToList().Where(e => e.GetTypeId() == lineFS.Id));
+                List<Element> instances = new List<Element>(collector.Where(e => e.GetTypeId() == lineFS.Id));
                 foreach (Element inst in instances)
                 {
                     Curve curve = (inst.Location as LocationCurve).Curve;

@@ -74,7 +74,7 @@ namespace DimentionLine
             {
                 // Hits at an identical distance are treated as duplicates and only the first is
                 // kept.
-                if (!intersections.Exists(new System.Predicate<ReferenceWithContext>((r) => r.Proximity == rwc.Proximity)))
+                if (!intersections.Exists(r => r.Proximity == rwc.Proximity))
                     intersections.Add(rwc);
             }
 
