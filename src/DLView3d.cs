@@ -47,7 +47,6 @@ namespace DimentionLine
 
                 return vw;
             }
-            FilteredElementCollector filEC = new FilteredElementCollector(Doc);
             FilteredElementCollector filTypes = new FilteredElementCollector(Doc);
             ElementClassFilter filter = new ElementClassFilter(typeof(ViewFamilyType));
 

@@ -32,8 +32,7 @@ namespace DimentionLine
             profile.Add(CreateCurveLoop(points));
             // Extrudes upward by the box height. For example, a bounding box Z range from 0 to 3
             // gives a 3-foot extrusion.
-            var solid = GeometryCreationUtilities.CreateExtrusionGeometry(profile, XYZ.BasisZ, h + offset);
-            return solid;
+            return GeometryCreationUtilities.CreateExtrusionGeometry(profile, XYZ.BasisZ, h + offset);
         }
 
         /// <summary>

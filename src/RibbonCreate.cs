@@ -35,10 +35,7 @@ namespace DimentionLine
             // "DimentionLine.DimentionsByWalls" gives "DimentionsByWalls"; with no dot the whole
             // name is used.
             PushButtonName = className.Substring(className.IndexOf('.') + 1);
-            PushButtonText = PushButtonName;
             PushButtonLongDescription = PBLongDescription;
-            // The visible text set from the name just above is replaced by the explicit text
-            // argument.
             PushButtonText = PBText;
             PushButtonToolTip = PBToolTip;
             image = img;

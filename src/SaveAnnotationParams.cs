@@ -15,9 +15,7 @@ namespace DimentionLine
         {
             UIApplication uiapp = commandData.Application;
             Document doc = uiapp.ActiveUIDocument.Document;
-            UIDocument uiDoc = commandData.Application.ActiveUIDocument;
 
-            List<Dimension> list = new List<Dimension>();
             ViewPlan vPlan = doc.ActiveView as ViewPlan;
             if (vPlan == null)
             {

@@ -44,8 +44,7 @@ namespace DimentionLine
             FieldBuilder centerpointsFieldBu = schemaBu.AddArrayField("TextPointsArray", typeof(XYZ));
             centerpointsFieldBu.SetUnitType(UnitType.UT_Length);
 
-            Schema schema = schemaBu.Finish();
-            return schema;
+            return schemaBu.Finish();
         }
     }
 }

@@ -94,9 +94,7 @@ namespace DimentionLine
             {
                 DimInfoInSchema dimInSch = new DimInfoInSchema(dim, sch);
 
-                DimInfo dimInfo = new DimInfo(dimInSch, doc);
-
-                return dimInfo;
+                return new DimInfo(dimInSch, doc);
             }
             catch (Exception e)
             {

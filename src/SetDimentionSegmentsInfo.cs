@@ -120,13 +120,7 @@ namespace DimentionLine
             // for the whole dimension.
             if (dimension.Segments != null && dimension.Segments.Size > 1)
             {
-                List<DimensionSegment> pts = new List<DimensionSegment>();
-                foreach (DimensionSegment ds in dimension.Segments)
-                {
-                    pts.Add(ds);
-
-                }
-                foreach (DimensionSegment pt in pts) pointsList.Add(pt.TextPosition);
+                foreach (DimensionSegment ds in dimension.Segments) pointsList.Add(ds.TextPosition);
             }
             else
             {
@@ -242,14 +236,10 @@ namespace DimentionLine
             {
                 for (int j = 0; j < list.Count - 1 - i; j++)
                 {
-                    XYZ XYZfirst = null;
-                    XYZ firstpoint = line.Project(list[j]).XYZPoint;
-                    XYZfirst = firstpoint - PointOfLineOrigin;
+                    XYZ firstPoint = line.Project(list[j]).XYZPoint - PointOfLineOrigin;
+                    XYZ secondPoint = line.Project(list[j + 1]).XYZPoint - PointOfLineOrigin;
 
-                    XYZ XYZsecond = line.Project(list[j + 1]).XYZPoint;
-                    XYZ secondPoint = XYZsecond - PointOfLineOrigin;
-
-                    if (secondPoint.DotProduct(line.Direction) < XYZfirst.DotProduct(line.Direction))
+                    if (secondPoint.DotProduct(line.Direction) < firstPoint.DotProduct(line.Direction))
                     {
                         XYZ tmp = list[j];
                         list[j] = list[j + 1];
@@ -274,14 +264,10 @@ namespace DimentionLine
             {
                 for (int j = 0; j < list.Count - 1 - i; j++)
                 {
-                    XYZ XYZfirst = null;
-                    XYZ firstpoint = line.Project(list[j].GlobalPoint).XYZPoint;
-                    XYZfirst = firstpoint - PointOfLineOrigin;
+                    XYZ firstPoint = line.Project(list[j].GlobalPoint).XYZPoint - PointOfLineOrigin;
+                    XYZ secondPoint = line.Project(list[j + 1].GlobalPoint).XYZPoint - PointOfLineOrigin;
 
-                    XYZ XYZsecond = line.Project(list[j + 1].GlobalPoint).XYZPoint;
-                    XYZ secondPoint = XYZsecond - PointOfLineOrigin;
-
-                    if (secondPoint.DotProduct(line.Direction) < XYZfirst.DotProduct(line.Direction))
+                    if (secondPoint.DotProduct(line.Direction) < firstPoint.DotProduct(line.Direction))
                     {
                         Reference tmp = list[j];
                         list[j] = list[j + 1];
@@ -306,14 +292,10 @@ namespace DimentionLine
             {
                 for (int j = 0; j < list.Count - 1 - i; j++)
                 {
-                    XYZ XYZfirst = null;
-                    XYZ firstpoint = line.Project(list[j].Origin).XYZPoint;
-                    XYZfirst = firstpoint - PointOfLineOrigin;
+                    XYZ firstPoint = line.Project(list[j].Origin).XYZPoint - PointOfLineOrigin;
+                    XYZ secondPoint = line.Project(list[j + 1].Origin).XYZPoint - PointOfLineOrigin;
 
-                    XYZ XYZsecond = line.Project(list[j + 1].Origin).XYZPoint;
-                    XYZ secondPoint = XYZsecond - PointOfLineOrigin;
-
-                    if (secondPoint.DotProduct(line.Direction) < XYZfirst.DotProduct(line.Direction))
+                    if (secondPoint.DotProduct(line.Direction) < firstPoint.DotProduct(line.Direction))
                     {
                         DimensionSegment tmp = list[j];
                         list[j] = list[j + 1];
