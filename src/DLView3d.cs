@@ -81,8 +81,8 @@ namespace DimentionLine
         }
         static View3D GetDLview(Document doc)
         {
-            FilteredElementCollector prc = new FilteredElementCollector(doc);
-            IList<Element> DLviews = prc.WhereElementIsNotElementType().OfClass(typeof(View3D)).ToElements();
+            FilteredElementCollector collector = new FilteredElementCollector(doc);
+            IList<Element> DLviews = collector.WhereElementIsNotElementType().OfClass(typeof(View3D)).ToElements();
             foreach (var item in DLviews)
             {
                 // The lookup is by exact name only, so a user view renamed to this string is taken

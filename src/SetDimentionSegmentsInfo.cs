@@ -187,32 +187,32 @@ namespace DimentionLine
             if (newDim != null && segments.Count > 0)
             {
                 DimInfo dNew = new DimInfo(newDim);
-                List<DimSegmentInfo> tempSegments = dNew.segments;
+                List<DimSegmentInfo> liveSegments = dNew.segments;
                 // When the live dimension's segment count differs from the stored one, the result
                 // becomes false. The live segments are kept, and only the text points of those
                 // matching a merged segment by stable references are restored.
-                if (tempSegments.Count != segments.Count)
+                if (liveSegments.Count != segments.Count)
                 {
                     result = false;
-                    foreach (var item in tempSegments)
+                    foreach (var liveSegment in liveSegments)
                     {
                         DimSegmentInfo found = null;
-                        foreach (var item2 in segmentsNew)
+                        foreach (var mergedSegment in segmentsNew)
                         {
-                            if (item2.startRef.ConvertToStableRepresentation(newDim.Document) == item.startRef.ConvertToStableRepresentation(newDim.Document)
-                                && item2.endRef.ConvertToStableRepresentation(newDim.Document) == item.endRef.ConvertToStableRepresentation(newDim.Document))
+                            if (mergedSegment.startRef.ConvertToStableRepresentation(newDim.Document) == liveSegment.startRef.ConvertToStableRepresentation(newDim.Document)
+                                && mergedSegment.endRef.ConvertToStableRepresentation(newDim.Document) == liveSegment.endRef.ConvertToStableRepresentation(newDim.Document))
                             {
-                                found = item2;
+                                found = mergedSegment;
                                 break;
                             }
                         }
                         if (found != null)
                         {
-                            item.textLocation = found.textLocation;
+                            liveSegment.textLocation = found.textLocation;
                         }
 
                     }
-                    segmentsNew = tempSegments;
+                    segmentsNew = liveSegments;
                 }
 
             }

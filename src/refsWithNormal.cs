@@ -79,13 +79,13 @@ namespace DimentionLine
             }
 
             // Faces beyond the curve's end are dropped, since the ray itself is unbounded.
-            List<Reference> rr_ = new List<Reference>(intersections.Where(r => r.Proximity <= curve.Length).Select(r => r.GetReference()));
+            List<Reference> references = new List<Reference>(intersections.Where(r => r.Proximity <= curve.Length).Select(r => r.GetReference()));
 
             Document doc = view.Document;
 
             List<refsWithNormal> rwns = new List<refsWithNormal>();
             
-            foreach (Reference r in rr_)
+            foreach (Reference r in references)
             {
                 bool added = false;
                 foreach (refsWithNormal rwn_ in rwns)
