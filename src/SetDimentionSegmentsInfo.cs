@@ -231,7 +231,7 @@ namespace DimentionLine
 
             List<XYZ> list = points;
 
-            // sort CurvePoints by distance to PointOfLineOrigin
+            // sort CurvePoints by signed distance from PointOfLineOrigin along the line
             for (int i = 0; i < list.Count; i++)
             {
                 for (int j = 0; j < list.Count - 1 - i; j++)
@@ -259,7 +259,7 @@ namespace DimentionLine
 
             List<Reference> list = refs;
 
-            // sort CurvePoints by distance to PointOfLineOrigin
+            // sort CurvePoints by signed distance from PointOfLineOrigin along the line
             for (int i = 0; i < list.Count; i++)
             {
                 for (int j = 0; j < list.Count - 1 - i; j++)
@@ -287,7 +287,7 @@ namespace DimentionLine
 
             List<DimensionSegment> list = points;
 
-            // sort CurvePoints by distance to PointOfLineOrigin
+            // sort CurvePoints by signed distance from PointOfLineOrigin along the line
             for (int i = 0; i < list.Count; i++)
             {
                 for (int j = 0; j < list.Count - 1 - i; j++)
